@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace Obbera;
+
+public partial class App:Application
+{
+}
