@@ -11,7 +11,7 @@ public class NavigationPolicyTests
     public void TrustsThePortalOverHttps(string address)=>Assert.True(NavigationPolicy.Trusted(address));
 
     [Theory]
-    [InlineData("http://portal.service-host.example/")]
+    [InlineData("http://portal.service-host.example:443/")]
     [InlineData("https://service-host.example/")]
     [InlineData("https://portal.service-host.example.evil.test/")]
     [InlineData("https://portal.service-host.example:8443/")]
